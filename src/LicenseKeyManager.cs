@@ -59,7 +59,7 @@ namespace Keysight.BenchVue.Common.Licensing
                 nDec = m_random.Next(0, 2000000000);
                 s = DecToBase36(nDec);
 
-                arrKey = GenerateKey2(feature, s);
+                arrKey = GenerateKeyChars(feature, s);
                 blKeyGenerated = IsKeyGood(arrKey);
                 nTimes++;
                 if (nTimes == 100000)
@@ -100,7 +100,7 @@ namespace Keysight.BenchVue.Common.Licensing
 
             for (int i = 0; i < 36; i++)
             {
-                arrKey = GenerateKey2(feature, sb.ToString());
+                arrKey = GenerateKeyChars(feature, sb.ToString());
                 if (IsKeyGood(arrKey))
                     break;
                 char ch = sb[5];
@@ -325,7 +325,7 @@ namespace Keysight.BenchVue.Common.Licensing
             return DateTime.ParseExact(str, "ddMMyy", CultureInfo.InvariantCulture);
         }
 
-        private char[] GenerateKey2(enumFeature feature, string str)
+        private char[] GenerateKeyChars(enumFeature feature, string str)
         {
             char[] arrKey;
 
