@@ -171,17 +171,17 @@ namespace Keysight.BenchVue.Common.Licensing
             {
                 byte b = bt[i];
                 int n, n1, n2;
-                n = (int)b;
+                n = b;
                 n2 = n & 0x0F;
                 n1 = (n >> 4) & 0x0F;
 
                 if (n1 > 9)
-                    s += ((char)(n1 - 10 + (int)'A')).ToString();
+                    s += ((char)(n1 - 10 + 'A')).ToString();
                 else
                     s += n1.ToString();
 
                 if (n2 > 9)
-                    s += ((char)(n2 - 10 + (int)'A')).ToString();
+                    s += ((char)(n2 - 10 + 'A')).ToString();
                 else
                     s += n2.ToString();
 
